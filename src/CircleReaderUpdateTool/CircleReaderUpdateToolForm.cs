@@ -7,6 +7,7 @@ using CircleReaderUpdateTool.Properties;
 using Firmware;
 using PCSC;
 using Utilities;
+using SystemInformation = Utilities.SystemInformation;
 
 namespace CircleReaderUpdateTool
 {
@@ -95,7 +96,7 @@ namespace CircleReaderUpdateTool
             }
 
             // The PC/SC context must exist before the Shown event lists the readers.
-            _smartCardHandler.EstablishContext();
+            _smartCardHandler.EstablishContext(0);   // SCARD_SCOPE_USER
             _firmwareUpdater.AddFWUpdateProgressListener(this);
             // Needs progressRichTextBox, which exists only after InitializeComponent.
             Output.Initialise(progressRichTextBox);

@@ -10,11 +10,6 @@ using Utilities;
 
 namespace Firmware
 {
-  internal interface IFWUpdateProgressListener
-  {
-    void OnFirmwareUpdateProgressChanged(FirmwareUpdateStep step, int progress, ErrorCode result);
-  }
-
   internal class FirmwareUpdater : Error  
   {
     #region Public Methods

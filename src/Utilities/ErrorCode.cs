@@ -36,3 +36,18 @@ namespace Utilities
         FirmwareUpdateFailed = 21,
     }
 }
+
+namespace Utilities
+{
+    public static class ErrorCodeExtensions
+    {
+        /// <summary>
+        /// Returns the message for the error code in the current language, from the string named
+        /// "Error" followed by the code's name, e.g. "ErrorSmartCardReaderNotFound".
+        /// </summary>
+        public static string ToFriendlyMessage(this ErrorCode errorCode)
+        {
+            return LanguageHelper.GetString("Error" + errorCode);
+        }
+    }
+}

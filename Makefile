@@ -1,0 +1,27 @@
+# Builds the program, its stand-ins and its tests, runs the tests, or starts the program under
+# Mono with the stand-ins (see README.md).
+APP_OUT  := src/CircleReaderUpdateTool/bin/Debug/net48
+STUBS    := $(CURDIR)/build/stubs
+READERS  := CIR315 PICC 0,2.50,MX00012345
+
+# Mono loads the stand-in System.Management from MONO_PATH and libwinscard.so for winscard.dll
+# from LD_LIBRARY_PATH.
+export MONO_PATH       := $(STUBS)
+export LD_LIBRARY_PATH := $(STUBS)
+
+.PHONY: stubs test start
+
+stubs:
+	mkdir -p $(STUBS)
+	gcc -O2 -Wall -shared -fPIC -o $(STUBS)/libwinscard.so stubs/winscard/winscard.c -lcrypto
+	dotnet build stubs/System.Management/System.Management.csproj -nologo -v q -o $(STUBS)
+
+test: stubs
+	xvfb-run -a dotnet test tests/CircleReaderUpdateTool.Tests/CircleReaderUpdateTool.Tests.csproj -nologo
+
+start: stubs
+	dotnet build src/CircleReaderUpdateTool/CircleReaderUpdateTool.csproj -nologo -v q
+	mkdir -p $(APP_OUT)/Firmware
+	cp -r stubs/Firmware/. $(APP_OUT)/Firmware/
+	cd $(APP_OUT) && export WINSCARD_STUB_READERS="$${WINSCARD_STUB_READERS-$(READERS)}" && \
+	  if [ -n "$$DISPLAY" ]; then mono CircleReaderUpdateTool.exe; else xvfb-run -a mono CircleReaderUpdateTool.exe; fi
