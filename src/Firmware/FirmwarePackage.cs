@@ -165,9 +165,7 @@ namespace Firmware
 
             if ((indexCIR > -1) && (indexUnderscore > indexCIR))
             {
-                // The second argument is a length; it is correct only when indexCIR is 0, e.g.
-                // "CIR315_..." gives "CIR315".
-                readerName = firmwareHexFileName.Substring(indexCIR, indexUnderscore);
+                readerName = firmwareHexFileName.Substring(indexCIR, indexUnderscore - indexCIR);
             }
 
             return readerName;
