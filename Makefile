@@ -1,6 +1,7 @@
 # Builds the program, its stand-ins and its tests, runs the tests, or starts the program under
 # Mono with the stand-ins (see README.md).
 APP_OUT  := src/CircleReaderUpdateTool/bin/Debug/net48
+TEST_OUT := tests/CircleReaderUpdateTool.Tests/bin/Debug/net48
 STUBS    := $(CURDIR)/build/stubs
 READERS  := CIR315 PICC 0,2.50,MX00012345
 
@@ -16,8 +17,11 @@ stubs:
 	gcc -O2 -Wall -shared -fPIC -o $(STUBS)/libwinscard.so stubs/winscard/winscard.c -lcrypto
 	dotnet build stubs/System.Management/System.Management.csproj -nologo -v q -o $(STUBS)
 
+# The console runner is started from the test output folder, which the program then takes for
+# its own folder (Firmware, .config and Logs).
 test: stubs
-	xvfb-run -a dotnet test tests/CircleReaderUpdateTool.Tests/CircleReaderUpdateTool.Tests.csproj -nologo
+	dotnet build tests/CircleReaderUpdateTool.Tests/CircleReaderUpdateTool.Tests.csproj -nologo -v q
+	xvfb-run -a mono $(TEST_OUT)/xunit.console.exe $(TEST_OUT)/CircleReaderUpdateTool.Tests.dll
 
 start: stubs
 	dotnet build src/CircleReaderUpdateTool/CircleReaderUpdateTool.csproj -nologo -v q
