@@ -14,7 +14,7 @@ export LD_LIBRARY_PATH := $(STUBS)
 
 stubs:
 	mkdir -p $(STUBS)
-	gcc -O2 -Wall -shared -fPIC -o $(STUBS)/libwinscard.so stubs/winscard/winscard.c -lcrypto
+	gcc -shared -fPIC -o $(STUBS)/libwinscard.so stubs/winscard/winscard.c -lcrypto
 	dotnet build stubs/System.Management/System.Management.csproj -nologo -v q -o $(STUBS)
 
 # The console runner is started from the test output folder, which the program then takes for
