@@ -187,7 +187,7 @@ namespace Firmware
             // find the index of the underscore that comes after the version number
             int indexUnderscore = firmwareHexFileName.IndexOf("_", indexV + 1);
 
-            if ((indexUnderscore > indexV))
+            if ((indexV > -1) && (indexUnderscore > indexV))
             {
                 firmwareVersion = firmwareHexFileName.Substring(indexV, indexUnderscore - indexV);
             }
