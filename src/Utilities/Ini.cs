@@ -13,7 +13,7 @@ namespace Utilities
         private readonly string _iniPathFileName;
         private bool _filePresent;
         private bool _fileValid;
-        private List<string[]> _iniLines = new List<string[]>();
+        private readonly List<string[]> _iniLines = new List<string[]>();
 
         /// <summary>
         /// Reads the file at once; an empty path means the working folder.
