@@ -43,9 +43,6 @@ namespace Utilities
         {
             switch (pcscError)
             {
-                case 0:
-                    _lastError = ErrorCode.NoError;
-                    break;
                 case SCARD_E_INVALID_PARAMETER:
                     _lastError = ErrorCode.InvalidParameter;
                     break;

@@ -74,15 +74,9 @@ namespace Utilities
         /// <summary>
         /// Appends the line to the file set by SetPathFileName; does nothing when none is set.
         /// </summary>
-        public FileStatus AppendLineToFile(string line)
+        public void AppendLineToFile(string line)
         {
-            FileStatus status = FileStatus.StatusOK;
-
-            if (string.IsNullOrEmpty(_pathFileName))
-            {
-                status = FileStatus.StatusFailed;
-            }
-            else
+            if (!string.IsNullOrEmpty(_pathFileName))
             {
                 try
                 {
@@ -90,11 +84,9 @@ namespace Utilities
                 }
                 catch (Exception)
                 {
-                    status = FileStatus.StatusFailed;
+                    // A log line that cannot be written is dropped.
                 }
             }
-
-            return status;
         }
     }
 }
