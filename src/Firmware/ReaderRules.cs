@@ -361,13 +361,12 @@ namespace Firmware
         }
 
         /// <summary>
-        /// Splits on ';' and drops empty entries, so "A;;B;" gives {"A","B"}. Returns null for an
-        /// empty input and an empty array for input made only of separators; both invalidate the
-        /// file.
+        /// Splits on ';' and drops empty entries, so "A;;B;" gives {"A","B"}. Returns an empty
+        /// array for an empty input or input made only of separators; both invalidate the file.
         /// </summary>
         private string[] GetValuesFromIniLine(string iniValues)
         {
-            string[] values = null;
+            string[] values = new string[0];
             string valueDelimiter = ";";
 
             if (string.IsNullOrEmpty(iniValues))

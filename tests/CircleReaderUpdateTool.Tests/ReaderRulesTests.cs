@@ -55,6 +55,7 @@ namespace CircleReaderUpdateTool.Tests
         [InlineData("bl_dfu=A3,3")]
         [InlineData("bl_fws=A3")]
         [InlineData("serialnr=;")]
+        [InlineData("serialnr=")]
         [InlineData("novalue")]
         public void ABadRowClearsEveryRule(string badRow)
         {
