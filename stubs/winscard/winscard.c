@@ -9,7 +9,9 @@
  * SCardEstablishContext: entries separated by ';', each
  * "name,firmware version,serial number[,bootloader version]", e.g.
  * "CIR315 PICC 0,2.50,MX00012345". A reader with an empty firmware version refuses escape
- * commands.
+ * commands. A name holding " DFU " or " DFU2 " starts the reader in that update mode, as after
+ * an interrupted update, the model being the text before it; sent back to application mode it
+ * comes back as "<model> PICC 0" with the version of the uploaded image.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -126,8 +128,17 @@ static void load_readers(void)
         }
 
         if (reader->app_name[0] != '\0') {
+            const char *dfu = strstr(reader->app_name, " DFU ");
+            const char *dfu2 = strstr(reader->app_name, " DFU2 ");
             strcpy(reader->name, reader->app_name);
-            model_name(reader->model, reader->app_name);
+            if (dfu != NULL || dfu2 != NULL) {
+                /* Configured in update mode: it comes back to app mode as "<model> PICC 0". */
+                reader->mode = dfu2 != NULL ? MODE_DFU2 : MODE_DFU;
+                copy_field(reader->model, sizeof(reader->model), reader->app_name, dfu2 != NULL ? dfu2 : dfu);
+                snprintf(reader->app_name, sizeof(reader->app_name), "%s PICC 0", reader->model);
+            } else {
+                model_name(reader->model, reader->app_name);
+            }
             ++reader_count;
         }
         list = (*end == ';') ? end + 1 : end;

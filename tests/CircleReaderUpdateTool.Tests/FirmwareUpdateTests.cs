@@ -116,6 +116,27 @@ namespace CircleReaderUpdateTool.Tests
         }
 
         [Fact]
+        public void AReaderFoundInDfuModeIsUpdatedWithoutAModeSwitch()
+        {
+            using (new DialogAnswerer(dialog => DialogResult.OK))
+            using (var form = OpenForm("CIR315 DFU 0,2.50,MX00012345"))
+            {
+                var listener = new ReaderNameListener(Control<SmartCardHandler>(form, "_smartCardHandler"));
+                Control<FirmwareUpdater>(form, "_firmwareUpdater").AddFWUpdateProgressListener(listener);
+                Assert.Equal("-", Text(form, "valueFirmwareVersion"));
+                Assert.Equal(new[] { "CIR315_FW2.56" }, Items(form, "comboFirmware"));
+
+                // The stand-in refuses a mode switch sent in DFU mode, so only an update without one
+                // completes.
+                ClickUpdateAndWait(form, LanguageHelper.GetString("FWUpdateCompleted"));
+
+                Assert.Equal("CIR315 DFU 0", listener.ReaderNames[FirmwareUpdateStep.FWUpdateAuthenticate]);
+                Assert.Equal("CIR315 PICC 0", Control<ComboBox>(form, "comboReaders").SelectedItem);
+                Assert.Equal("2.56", Text(form, "valueFirmwareVersion"));
+            }
+        }
+
+        [Fact]
         public void UpdateStopsAtTheStepWhoseReplyIsWrongAndTheWindowIsUsableAgain()
         {
             string package = WritePackage(Path.Combine(AppFolder, "Firmware"), "CIR315_CHN-K_V2.57_.hex", "2.57",
