@@ -35,10 +35,7 @@ namespace Utilities
         /// </summary>
         FirmwareUpdateFailed = 21,
     }
-}
 
-namespace Utilities
-{
     public static class ErrorCodeExtensions
     {
         /// <summary>
