@@ -180,8 +180,8 @@ namespace Firmware
 
         /// <summary>
         /// A "key" line opens a new rule and the previous one is stored then; the last rule is
-        /// stored after the loop. Other keys apply to the most recent "key" line, and lines with
-        /// unrecognised keys are skipped.
+        /// stored after the loop. Other keys apply to the most recent "key" line (before the first
+        /// one they make the file invalid), and lines with unrecognised keys are skipped.
         /// </summary>
         private void ParseIniContents()
         {
@@ -243,14 +243,14 @@ namespace Firmware
                         // bootloader version.
                         SetBootloaderFirmwares(readerRule, "", row[1]);
                     }
+                }
 
-                    // Setting FileValid to false anywhere, including inside the helpers, stops
-                    // parsing and drops all rules collected so far.
-                    if (!FileValid)
-                    {
-                        _readerRules.Clear();
-                        break;
-                    }
+                // Setting FileValid to false anywhere, including inside the helpers, stops
+                // parsing and drops all rules collected so far.
+                if (!FileValid)
+                {
+                    _readerRules.Clear();
+                    break;
                 }
             }
 
@@ -296,7 +296,7 @@ namespace Firmware
         {
             string[] serialNumbers = GetValuesFromIniLine(iniSerialNumbers);
 
-            if (serialNumbers.Length == 0)
+            if ((readerRule == null) || (serialNumbers.Length == 0))
             {
                 FileValid = false;
             }
@@ -310,7 +310,7 @@ namespace Firmware
         {
             string[] serialNumbers = GetValuesFromIniLine(iniSerialNumbers);
 
-            if (serialNumbers.Length == 0)
+            if ((readerRule == null) || (serialNumbers.Length == 0))
             {
                 FileValid = false;
             }
@@ -336,7 +336,7 @@ namespace Firmware
                 dfuVersion = DFUVersionReaderRule.DFUVersion.DFU2;
             }
 
-            if (dfuVersion != DFUVersionReaderRule.DFUVersion.DFUUnknown)
+            if ((readerRule != null) && (dfuVersion != DFUVersionReaderRule.DFUVersion.DFUUnknown))
             {
                 readerRule.AddBootloaderDFUVersion(iniBootloaderVersion, dfuVersion);
             }
@@ -350,7 +350,7 @@ namespace Firmware
         {
             string[] firmwares = GetValuesFromIniLine(iniFirmwares);
 
-            if (firmwares.Length == 0)
+            if ((readerRule == null) || (firmwares.Length == 0))
             {
                 FileValid = false;
             }

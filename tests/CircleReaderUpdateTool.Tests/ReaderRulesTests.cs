@@ -65,5 +65,18 @@ namespace CircleReaderUpdateTool.Tests
             Assert.False(rules.ReaderModelHasRules("CIR415"));
             Assert.False(rules.IsFirmwareValid("CIR315", "MX1", "CIR315", "2.56"));
         }
+
+        [Theory]
+        [InlineData("serialnr=MX1", "")]
+        [InlineData("excl_sn=MX1", "")]
+        [InlineData("bl_dfu=A3,2", "")]
+        [InlineData("firmwares=2.5*", "")]
+        [InlineData("", "novalue")]
+        public void ARowBeforeTheFirstKeyOrAShortLastRowClearsEveryRule(string firstRow, string lastRow)
+        {
+            var rules = Rules(firstRow, "key=CIR315", "firmwares=2.5*", "key=CIR415", "firmwares=2.1*", lastRow);
+
+            Assert.False(rules.ReaderModelHasRules("CIR315"));
+        }
     }
 }
