@@ -228,6 +228,7 @@ namespace CircleReaderUpdateTool
                         {
                             Output.ReplaceLastLine("{0}{1}\n", progressString, LanguageHelper.GetString("Done"));
                             Logger.AddLine("{0}Ok", progressString);
+                            _lastProgress = -1;
                         }
                     }
                 }
@@ -622,8 +623,8 @@ namespace CircleReaderUpdateTool
                                 var firmwareVersionLength = firmwarePackageName[1].Length;
 
                                 // Only consider firmware packages made for this reader whose version is newer than
-                                // the end of the reader's firmware version.
-                                if (readerName.Contains(firmwarePackageName[0]) && (string.CompareOrdinal(firmwarePackageName[1], 0, firmwareVersion, firmwareVersion.Length - firmwareVersionLength, firmwareVersionLength) > 0))
+                                // the end of the reader's firmware version, or all of it when that is shorter.
+                                if (readerName.Contains(firmwarePackageName[0]) && (string.CompareOrdinal(firmwarePackageName[1], 0, firmwareVersion, Math.Max(0, firmwareVersion.Length - firmwareVersionLength), firmwareVersionLength) > 0))
                                 {
                                     // The loop stops at the first qualifying package in combo
                                     // order, and that index is returned.

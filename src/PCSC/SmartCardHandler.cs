@@ -260,7 +260,7 @@ namespace PCSC
             string firmwareVersion = "";
             string serialNumber = "";
             string cir415BootLoaderVersion = "";
-            bool connectFailure = false;
+            bool connectFailure = true;
 
             // Connect returns true without reconnecting when a handle already exists, even one for
             // a different reader.
@@ -285,8 +285,7 @@ namespace PCSC
                 Disconnect();
             }
 
-            // A failed Connect leaves connectFailure false, so a reader with empty fields is
-            // returned instead of null.
+            // A failed Connect leaves connectFailure true, so null is returned.
             if (!connectFailure)
                 reader = new SmartCardReader(readerName, firmwareVersion, serialNumber, cir415BootLoaderVersion);
 

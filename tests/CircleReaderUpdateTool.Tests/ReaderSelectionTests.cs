@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Utilities;
 using Xunit;
@@ -59,13 +60,32 @@ namespace CircleReaderUpdateTool.Tests
         [Fact]
         public void OnlyAPackageNewerThanTheEndOfTheReadersVersionCounts()
         {
-            using (var form = OpenForm("CIR315 PICC 0,2.56,MX00012345;CIR315 ICC 0,2.60,MX00012345;CIR315 SAM 0,V2.50,MX00012345"))
+            using (var form = OpenForm("CIR315 PICC 0,2.56,MX00012345;CIR315 ICC 0,2.60,MX00012345;CIR315 SAM 0,V2.50,MX00012345;CIR315 PICC 1,2.5,MX00012345"))
             {
                 Assert.Equal(LanguageHelper.GetString("Ok"), Text(form, "valueReaderStatus"));
                 Select(form, 1);
                 Assert.Equal(LanguageHelper.GetString("Ok"), Text(form, "valueReaderStatus"));
                 Select(form, 2);
                 Assert.Equal(LanguageHelper.GetString("NewerFirmwareAvailable"), Text(form, "valueReaderStatus"));
+                // A version shorter than the package's is compared whole.
+                Select(form, 3);
+                Assert.Equal(LanguageHelper.GetString("NewerFirmwareAvailable"), Text(form, "valueReaderStatus"));
+            }
+        }
+
+        [Fact]
+        public void AReaderUnpluggedAfterTheListingIsShownWithAProblem()
+        {
+            using (var form = OpenForm(Cir315Reader + ";CIR415 PICC 0,2.10,MX00054321,A3"))
+            {
+                // The stand-in reads its readers again with the new context: the CIR415 is gone.
+                Environment.SetEnvironmentVariable("WINSCARD_STUB_READERS", Cir315Reader);
+                PCSC.WinSCardCommandHelper.EstablishContext(0);
+
+                Select(form, 1);
+
+                Assert.Equal(LanguageHelper.GetString("CouldNotGetFirmwareVersion"), Text(form, "valueFirmwareVersion"));
+                Assert.Equal(LanguageHelper.GetString("CouldNotGetReaderDetails"), Text(form, "valueReaderStatus"));
             }
         }
     }
