@@ -505,9 +505,9 @@ namespace Firmware
             {
               if (step == FirmwareUpdateStep.FWUpdateReaderAppMode)
               {
-                // In app mode a name still holding "DFU " is the reader that has not left update
-                // mode yet, so it is skipped even if it matches the model name.
-                if (reader.Contains(_dfuNameString))
+                // In app mode a name still holding "DFU " or "DFU2 " is the reader that has not left
+                // update mode yet, so it is skipped even if it matches the model name.
+                if (reader.Contains(_dfuNameString) || reader.Contains(_dfu2NameString))
                     continue;
 
                 _smartCardHandler.SetSelectedReader(reader, false);
