@@ -162,6 +162,8 @@ namespace PCSC
                     while (!serviceController.Status.Equals(ServiceControllerStatus.Running) && retryCount < maxRetryCount)
                     {
                         Thread.Sleep(250);
+                        // Status is read once and kept until refreshed.
+                        serviceController.Refresh();
                         retryCount++;
                     }
 
