@@ -307,7 +307,7 @@ namespace Utilities
 
                 try
                 {
-                    Process p = Process.Start(appPathAndName, enableEscapeAppArguments);
+                    using Process p = Process.Start(appPathAndName, enableEscapeAppArguments);
 
                     if (p != null)
                     {

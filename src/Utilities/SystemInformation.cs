@@ -89,10 +89,11 @@ namespace Utilities
 
         private void GetSystemInformation()
         {
-            ManagementObjectSearcher objects = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
+            using ManagementObjectSearcher objects = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
+            using ManagementObjectCollection collection = objects.Get();
 
             // Usually one instance; if there are several, the last one's values remain.
-            foreach (var o in objects.Get().Cast<ManagementObject>())
+            foreach (var o in collection.Cast<ManagementObject>())
             {                
                 GetManagementObject(o, "Caption", out _osName);
                 GetManagementObject(o, "CSDVersion", out _osServicePack);
@@ -103,6 +104,7 @@ namespace Utilities
                 GetManagementObject(o, "FreeVirtualMemory", out _freeVirtualMemory);
                 GetManagementObject(o, "TotalVirtualMemorySize", out _totalVirtualMemory);
                 GetManagementObject(o, "TotalVisibleMemorySize", out _totalVisibleMemory);
+                o.Dispose();
             }
 
             GetProcessorInfo();
@@ -138,9 +140,8 @@ namespace Utilities
 
         private void GetProcessorInfo()
         {
-            // Only the first CPU's key is read; the name stays null if it is missing. The key is
-            // not disposed.
-            RegistryKey processor_name = Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", RegistryKeyPermissionCheck.ReadSubTree);
+            // Only the first CPU's key is read; the name stays null if it is missing.
+            using RegistryKey processor_name = Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", RegistryKeyPermissionCheck.ReadSubTree);
 
             if (processor_name != null && (processor_name.GetValue("ProcessorNameString") != null))
             {

@@ -4,13 +4,14 @@
 // /etc/os-release, /proc/meminfo and Environment, the memory figures in kilobytes as WMI gives them.
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : Component
     {
         private readonly string _className;
 
@@ -72,7 +73,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -85,9 +86,16 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        /// <summary>
+        /// Holds no handle of its own; its objects are disposed by the caller.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : Component
     {
         private readonly Dictionary<string, object> _properties;
 
