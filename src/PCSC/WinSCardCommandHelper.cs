@@ -146,7 +146,7 @@ namespace PCSC
             // Four polls of 250 ms give the service about one second to reach Running.
             const int maxRetryCount = 4;
             int lastError = 0;
-            ServiceController serviceController = new("SCardSvr");
+            using ServiceController serviceController = new("SCardSvr");
 
             // Only a stopped or stopping service is started; any other state returns 0 and leaves
             // the caller to retry its PC/SC call.
