@@ -149,8 +149,7 @@ namespace Firmware
 
       UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 0);
 
-      // If the mode change fails, result stays true and the code still tries to connect to
-      // whatever reader is selected.
+      // If the mode change fails, its error has been reported and the update stops here.
       if (ChangeReaderModeToDFU())
       {
           UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 10);
@@ -161,6 +160,10 @@ namespace Firmware
               result = false;
               UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, ErrorCode.SmartCardReaderHasProblem);
           }
+      }
+      else
+      {
+          result = false;
       }
 
       if (result)
