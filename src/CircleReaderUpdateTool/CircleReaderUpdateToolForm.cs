@@ -346,13 +346,19 @@ namespace CircleReaderUpdateTool
         #region Private functions
 
         /// <summary>
-        /// Rebuilds every control so the resources of the new language are applied. The reader and
-        /// firmware combos come back empty, so callers refresh the readers afterwards.
+        /// Rebuilds every control so the resources of the new language are applied; the old controls
+        /// and components are disposed. The reader and firmware combos come back empty, so callers
+        /// refresh the readers afterwards.
         /// </summary>
         private void SetLanguage(LanguageHelper.Language language)
         {
             LanguageHelper.SetLanguage(language);
+            Control[] oldControls = new Control[Controls.Count];
+            Controls.CopyTo(oldControls, 0);
             Controls.Clear();
+            foreach (Control control in oldControls)
+                control.Dispose();
+            components.Dispose();
             InitializeComponent();
             Text = Helper.GetApplicationTitle();
 
