@@ -69,7 +69,7 @@ namespace Firmware
     /// </summary>
     private void FirmwareUpdaterProc()
     {
-      bool initResult = true;
+      bool updateResult = true;
       // Set on the worker thread, so a caller polling IsFirmwareUpdateRunning right after
       // UpdateFirmware may still read false briefly.
       _isFirmwareUpdateRunning = true;
@@ -79,27 +79,27 @@ namespace Firmware
       UpdateProgress(FirmwareUpdateStep.FWUpdateStart, 0);
 
       if (!AllOk())
-        initResult = false;
+        updateResult = false;
       else if (!ReaderToDFUMode())
-        initResult = false;
+        updateResult = false;
       else if (!Authenticate())
-        initResult = false;
+        updateResult = false;
       else if (!UploadFirmware())
-        initResult = false;
+        updateResult = false;
       else if (!VerifyFirmware())
-        initResult = false;
+        updateResult = false;
       else if (!ReaderToAppMode())
-        initResult = false;
+        updateResult = false;
       else if (!ConfigureReader())
-        initResult = false;
+        updateResult = false;
       else if (!CheckReaderConfiguration())
-        initResult = false;
+        updateResult = false;
 
       // Disconnects on both success and failure so the reader is never left connected after the
       // thread ends.
       _smartCardHandler.Disconnect();
 
-      if (initResult)
+      if (updateResult)
       {
         UpdateProgress(FirmwareUpdateStep.FWUpdateCompleted, 100);
       }
@@ -189,7 +189,7 @@ namespace Firmware
       UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 10);
 
       // A reader already in DFU mode is not sent the mode switch again.
-      if (!IsReaderinDFUMode())
+      if (!IsReaderInDFUMode())
       {
         if (ConnectReader(FirmwareUpdateStep.FWUpdateReaderDFUMode))
         {
@@ -216,7 +216,7 @@ namespace Firmware
     }
 
 
-    private bool IsReaderinDFUMode()
+    private bool IsReaderInDFUMode()
     {
       bool result;
 
@@ -612,7 +612,7 @@ namespace Firmware
         {
           // Progress runs up to 99 while lines are sent, keeping 100 for the final success report;
           // e.g. line 3 of 10 gives ceil(0.3 × 99) = 30.
-          int progress = (int)Math.Ceiling((float)(lineCount++ / totalLines) * 99d);
+          int progress = (int)Math.Ceiling((lineCount++ / totalLines) * 99d);
 
           UpdateProgress(step, progress);
 
@@ -659,7 +659,7 @@ namespace Firmware
         count = 1;
         foreach (IniCommand command in commands)
         {
-          int progress = (int)Math.Ceiling((float)(count++ / totalLines) * 99d);
+          int progress = (int)Math.Ceiling((count++ / totalLines) * 99d);
 
           UpdateProgress(step, progress);
 
@@ -681,7 +681,7 @@ namespace Firmware
     private bool ConnectReader(FirmwareUpdateStep step)
     {
         bool result = false;
-        int attemps = 0;
+        int attempts = 0;
         
         // Up to 5 connect attempts 500 ms apart; the handler's error is reported only after the
         // last one, with no wait after it.
@@ -690,8 +690,8 @@ namespace Firmware
             result = _smartCardHandler.ConnectToSelectedReader();
             if (result == false)
             {
-                attemps++;
-                if (attemps == 5)
+                attempts++;
+                if (attempts == 5)
                 {
                     UpdateProgress(step, _smartCardHandler.LastError);
                 }
@@ -700,7 +700,7 @@ namespace Firmware
                     Thread.Sleep(500);
                 }
             }
-        } while ((attemps < 5) && (result == false));
+        } while ((attempts < 5) && (result == false));
 
         return result;
     }
