@@ -39,24 +39,24 @@ namespace Firmware
                     if (line.Length >= 3)
                     {
                         string hexString = Helper.RemoveWhiteSpace(line[1]);
-                        string file = Helper.RemoveWhiteSpace(line[2]);
+                        string response = Helper.RemoveWhiteSpace(line[2]);
                         // An odd-length hex field gives null and the file is invalid; a non-hex
                         // pair throws instead.
-                        byte[] precommandCheckDataArray = Helper.HexStringToByteArray(hexString);
+                        byte[] command = Helper.HexStringToByteArray(hexString);
                         
                         // The second field may hold 'X' wildcards and is stored without
                         // conversion.
-                        if ((precommandCheckDataArray != null) && Helper.IsValidHexString(file, true))
+                        if ((command != null) && Helper.IsValidHexString(response, true))
                         {
                             // cmd impl used to specify a message for cases when the command fails. Also
                             // used to skip it sending it, but this has been removed.
                             if (line.Length == 4)
                             {
-                                _commandList.Add(new IniCommand(precommandCheckDataArray, file, line[3]));
+                                _commandList.Add(new IniCommand(command, response, line[3]));
                             }
                             else
                             {
-                                _commandList.Add(new IniCommand(precommandCheckDataArray, file));
+                                _commandList.Add(new IniCommand(command, response));
                             }
                         }
                         else

@@ -24,7 +24,7 @@ namespace Firmware
         {
             if (FilePresent && FileValid)
             {
-                parseIniContents();
+                ParseIniContents();
             }
 
             ClearIniLines();
@@ -43,7 +43,7 @@ namespace Firmware
             get { return _commandList; }
         }
         
-        private void parseIniContents()
+        private void ParseIniContents()
         {
             foreach (string[] line in IniLines)
             {
@@ -63,22 +63,22 @@ namespace Firmware
                     if (line.Length >= 3)
                     {
                         string hexString = Helper.RemoveWhiteSpace(line[1]);
-                        string file = Helper.RemoveWhiteSpace(line[2]);
-                        byte[] precommandCheckDataArray = Helper.HexStringToByteArray(hexString);
+                        string response = Helper.RemoveWhiteSpace(line[2]);
+                        byte[] command = Helper.HexStringToByteArray(hexString);
 
                         // Same cmd validation as CheckConfigIni; the first bad cmd line stops
                         // parsing and invalidates the file.
-                        if ((precommandCheckDataArray != null) && Helper.IsValidHexString(file, true))
+                        if ((command != null) && Helper.IsValidHexString(response, true))
                         {
                             // cmd impl used to specify a message for cases when the command fails. Also
                             // used to skip it sending it, but this has been removed.
                             if (line.Length == 4)
                             {
-                                _commandList.Add(new IniCommand(precommandCheckDataArray, file, line[3]));
+                                _commandList.Add(new IniCommand(command, response, line[3]));
                             }
                             else
                             {
-                                _commandList.Add(new IniCommand(precommandCheckDataArray, file));
+                                _commandList.Add(new IniCommand(command, response));
                             }
                         }
                         else
