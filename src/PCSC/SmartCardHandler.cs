@@ -126,7 +126,7 @@ namespace PCSC
             return msReaders;
         }
 
-        public bool ReaderSelected => ((_selectedReader != null) ? true : false);
+        public bool ReaderSelected => _selectedReader != null;
 
         public SmartCardReader SelectedReader => _selectedReader;
 
@@ -301,16 +301,16 @@ namespace PCSC
             if (WinSCardCommandHelper.CardConnected)
                 return true;
 
-            UInt32 preferredProtocols = 0;
+            int preferredProtocols = 0;
 
             // Direct mode requests no protocol; the T0|T1 mask is used only for shared or
             // exclusive access.
             if (shareMode == SCARD_SHARE_DIRECT)
                 preferredProtocols = 0;
             else
-                preferredProtocols = (UInt32)(SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1);
+                preferredProtocols = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
 
-            lastError = WinSCardCommandHelper.Connect(readerName, shareMode, (int)preferredProtocols);
+            lastError = WinSCardCommandHelper.Connect(readerName, shareMode, preferredProtocols);
 
             if (lastError != 0)
                 SetLastSmartCardError(lastError);
@@ -324,7 +324,7 @@ namespace PCSC
 
             bool connect = !WinSCardCommandHelper.CardConnected;
             if (connect)
-                this.Connect(readerName, SCARD_SHARE_DIRECT);
+                Connect(readerName, SCARD_SHARE_DIRECT);
 
             if (WinSCardCommandHelper.CardConnected)
             {
