@@ -89,8 +89,8 @@ namespace Utilities
 
         private void GetSystemInformation()
         {
-            using ManagementObjectSearcher objects = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
-            using ManagementObjectCollection collection = objects.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_OperatingSystem");
+            using ManagementObjectCollection collection = searcher.Get();
 
             // Usually one instance; if there are several, the last one's values remain.
             foreach (var o in collection.Cast<ManagementObject>())
@@ -141,11 +141,11 @@ namespace Utilities
         private void GetProcessorInfo()
         {
             // Only the first CPU's key is read; the name stays null if it is missing.
-            using RegistryKey processor_name = Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", RegistryKeyPermissionCheck.ReadSubTree);
+            using RegistryKey processorKey = Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", RegistryKeyPermissionCheck.ReadSubTree);
 
-            if (processor_name != null && (processor_name.GetValue("ProcessorNameString") != null))
+            if (processorKey != null && (processorKey.GetValue("ProcessorNameString") != null))
             {
-                _processorName = processor_name.GetValue("ProcessorNameString").ToString();
+                _processorName = processorKey.GetValue("ProcessorNameString").ToString();
             }
         }
 
