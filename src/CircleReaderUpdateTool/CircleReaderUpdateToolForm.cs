@@ -621,16 +621,16 @@ namespace CircleReaderUpdateTool
                         for (; result < firmwareComboItemCount; result++)
                         {
                             // Split the package name into the reader model name and the firmware version.
-                            var firmwarePackageName = ((string)ControlHelper.GetItem(comboFirmware, result)).Split(new [] { "_FW" }, StringSplitOptions.RemoveEmptyEntries);
+                            var firmwarePackageNameParts = ((string)ControlHelper.GetItem(comboFirmware, result)).Split(new [] { "_FW" }, StringSplitOptions.RemoveEmptyEntries);
                             // Package names without "_FW" yield a single part and are never
                             // offered as newer.
-                            if (firmwarePackageName.Length > 1)
+                            if (firmwarePackageNameParts.Length > 1)
                             {
-                                var firmwareVersionLength = firmwarePackageName[1].Length;
+                                var firmwareVersionLength = firmwarePackageNameParts[1].Length;
 
                                 // Only consider firmware packages made for this reader whose version is newer than
                                 // the end of the reader's firmware version, or all of it when that is shorter.
-                                if (readerName.Contains(firmwarePackageName[0]) && (string.CompareOrdinal(firmwarePackageName[1], 0, firmwareVersion, Math.Max(0, firmwareVersion.Length - firmwareVersionLength), firmwareVersionLength) > 0))
+                                if (readerName.Contains(firmwarePackageNameParts[0]) && (string.CompareOrdinal(firmwarePackageNameParts[1], 0, firmwareVersion, Math.Max(0, firmwareVersion.Length - firmwareVersionLength), firmwareVersionLength) > 0))
                                 {
                                     // The loop stops at the first qualifying package in combo
                                     // order, and that index is returned.
@@ -898,11 +898,11 @@ namespace CircleReaderUpdateTool
                             var smartCardReader = _smartCardHandler.SelectedReader;
                             // The bootloader version is passed for every model. Only a DFU2 result
                             // switches the updater to DFU2 handling.
-                            var dfuVersionToDo = _readerRules.GetBootloaderDFUVersion(smartCardReader.ReaderModelName, smartCardReader.SerialNumber, smartCardReader.Cir415BootLoaderVersion);
+                            var dfuVersion = _readerRules.GetBootloaderDFUVersion(smartCardReader.ReaderModelName, smartCardReader.SerialNumber, smartCardReader.Cir415BootLoaderVersion);
                             // Clears the output pane and writes the reader summary before flashing
                             // starts, so the progress lines follow it.
                             OutputReaderInformation(_smartCardHandler.SelectedReader, firmwarePackage.PackageName);
-                            _firmwareUpdater.UpdateFirmware(_smartCardHandler.SelectedReader, dfuVersionToDo == DFUVersionReaderRule.DFUVersion.DFU2, firmwarePackage);
+                            _firmwareUpdater.UpdateFirmware(_smartCardHandler.SelectedReader, dfuVersion == DFUVersionReaderRule.DFUVersion.DFU2, firmwarePackage);
                         }
                     }
                 }

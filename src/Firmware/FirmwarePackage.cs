@@ -150,7 +150,7 @@ namespace Firmware
 
         private string GetReaderModelName(string firmwareHexFileName)
         {
-            string readerName = string.Empty;
+            string modelName = string.Empty;
 
             int indexCIR = firmwareHexFileName.IndexOf("CIR");
 
@@ -165,10 +165,10 @@ namespace Firmware
 
             if ((indexCIR > -1) && (indexUnderscore > indexCIR))
             {
-                readerName = firmwareHexFileName.Substring(indexCIR, indexUnderscore - indexCIR);
+                modelName = firmwareHexFileName.Substring(indexCIR, indexUnderscore - indexCIR);
             }
 
-            return readerName;
+            return modelName;
         }
 
         private string GetFirmwareVersion(string firmwareHexFileName)
