@@ -861,7 +861,7 @@ namespace CircleReaderUpdateTool
                 {
                     if (ControlHelper.BackgroundThreadMessageBox(this, LanguageHelper.GetString("NewerFirmwareFound"), Helper.GetApplicationTitle(), MessageBoxButtons.OKCancel) == DialogResult.OK)
                     {
-                        var firmwarePackage = (string)ControlHelper.GetItem(comboFirmware, index);
+                        var firmwarePackage = ControlHelper.GetItem(comboFirmware, index);
                         ControlHelper.SetSelectedItem(comboFirmware, firmwarePackage);
                     }
                 }
