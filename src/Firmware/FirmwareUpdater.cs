@@ -145,7 +145,7 @@ namespace Firmware
 
     private bool ReaderToDFUMode()
     {
-      bool result = true;
+      bool result = false;
 
       UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 0);
 
@@ -160,10 +160,6 @@ namespace Firmware
               result = false;
               UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, ErrorCode.SmartCardReaderHasProblem);
           }
-      }
-      else
-      {
-          result = false;
       }
 
       if (result)
@@ -612,7 +608,7 @@ namespace Firmware
         {
           // Progress runs up to 99 while lines are sent, keeping 100 for the final success report;
           // e.g. line 3 of 10 gives ceil(0.3 × 99) = 30.
-          int progress = (int)Math.Ceiling((lineCount++ / totalLines) * 99d);
+          int progress = (int)Math.Ceiling(lineCount++ / totalLines * 99d);
 
           UpdateProgress(step, progress);
 
@@ -659,7 +655,7 @@ namespace Firmware
         count = 1;
         foreach (IniCommand command in commands)
         {
-          int progress = (int)Math.Ceiling((count++ / totalLines) * 99d);
+          int progress = (int)Math.Ceiling(count++ / totalLines * 99d);
 
           UpdateProgress(step, progress);
 
